@@ -195,7 +195,7 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
                 edsPOS_storedat.Where = string.Format("it.NO_STORE <> '{0}'", tmpS_NO_STORE);
 
                 DataView dv = new DataView();
-                SqlDataSource1.SelectCommand = "select top 1 NO_STORE from dbo.POS_storedat where TYPE_STORE<>'1' order by NO_STORE";
+                SqlDataSource1.SelectCommand = "select NO_STORE from dbo.POS_storedat where TYPE_STORE<>'1' order by NO_STORE offset 0 rows fetch next 1 rows only";
                 SqlDataSource1.SelectParameters.Clear();
                 dv = (DataView)SqlDataSource1.Select(DataSourceSelectArguments.Empty);
                 if (dv.Count > 0)
