@@ -44,11 +44,6 @@ namespace System.Web.UI.WebControls
             return View;
         }
 
-        protected override ICollection GetViewNames()
-        {
-            return new[] { "DefaultView" };
-        }
-
         internal DbConnection Open()
         {
             ConnectionStringSettings settings = ConfigurationManager.ConnectionStrings[ConnectionString.Replace("name=", "")];
