@@ -19,12 +19,12 @@ namespace mainlib
 
         public string GetUserNO_STORE(string userId)
         {
-            return GetValue("select u.NO_STORE from dbo.SYS_USERDAT u join dbo.POS_storedat s on s.NO_STORE = u.NO_STORE where u.USER_ID = @p0 and s.TYPE_STORE <> '1'", userId);
+            return GetUserStore(userId, "<>");
         }
 
         public string GetUserNO_STORE_HQ(string userId)
         {
-            return GetValue("select u.NO_STORE from dbo.SYS_USERDAT u join dbo.POS_storedat s on s.NO_STORE = u.NO_STORE where u.USER_ID = @p0 and s.TYPE_STORE = '1'", userId);
+            return GetUserStore(userId, "=");
         }
 
         public dblib.cPOS_NM_STORE GetPOS_NM_STORE(dblib.cPOS_NM_STORE store)
@@ -37,6 +37,12 @@ namespace mainlib
         {
             store.NO_STORE = GetValue("select NO_STORE from dbo.POS_storedat where NM_STORE = @p0", store.NM_STORE);
             return store;
+        }
+
+        // The user's store when its type compares so with head office's ('1').
+        private string GetUserStore(string userId, string comparison)
+        {
+            return GetValue("select u.NO_STORE from dbo.SYS_USERDAT u join dbo.POS_storedat s on s.NO_STORE = u.NO_STORE where u.USER_ID = @p0 and s.TYPE_STORE " + comparison + " '1'", userId);
         }
 
         private string GetValue(string sql, params string[] values)
