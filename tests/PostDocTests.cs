@@ -183,6 +183,12 @@ public class PostDocTests
         Assert.AreEqual(name, browser.Value("ASPxTextBox1"));
         browser.Get("DOC/" + name);
         Assert.AreEqual("ABC", browser.Html);
+
+        name = "upload-" + Guid.NewGuid() + ".aspx";
+        browser = Browser.SignIn("st01");
+        browser.Post(new Dictionary<string, string> { { "btnFileUpload", "上傳" } }, name, System.Text.Encoding.UTF8.GetBytes("A<%-- B --%>C"));
+        browser.Get("DOC/" + name);
+        Assert.AreEqual("A<%-- B --%>C", browser.Html);
     }
 
     private static string Stores(Browser browser)

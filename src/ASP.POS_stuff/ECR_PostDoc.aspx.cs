@@ -876,7 +876,7 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
 
             if (TEST.Equals("Firefox") || TEST.Equals("Chrome"))
             {
-                filename = FileUpload1.PostedFile.FileName;
+                filename = System.IO.Path.GetFileName(FileUpload1.PostedFile.FileName);
             }
             else
             {
