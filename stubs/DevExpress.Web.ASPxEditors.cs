@@ -42,12 +42,12 @@ namespace DevExpress.Web.ASPxEditors
         public string CssPostfix { get; set; }
     }
 
-    // Its Text and its Date are the date shown, written yyyy-MM-dd.
+    // Its Text and its Date are the date shown, written yyyy-MM-dd; an empty box's Date is DateTime.MinValue.
     public class ASPxDateEdit : TextBox
     {
         public DateTime Date
         {
-            get { return DateTime.Parse(Text); }
+            get { return Text.Length == 0 ? DateTime.MinValue : DateTime.Parse(Text); }
             set { Text = value.ToString("yyyy-MM-dd"); }
         }
     }

@@ -128,16 +128,21 @@ public class PostDocTests
         Assert.AreEqual(2, Regex.Matches(browser.Html, "edit:").Count);
         StringAssert.Contains("上月營業時間調整", browser.Html);
         StringAssert.Contains("上月清潔檢查", browser.Html);
+
+        browser.Post(new Dictionary<string, string> { { "deBEGDT", "" }, { "btnQUERY", "查詢" } });
+        StringAssert.Contains("上月清潔檢查", browser.Html);
     }
 
     [Test]
     public void Query_AnEndBeforeTheBeginIsRefusedAndReset()
     {
         Browser browser = Browser.SignIn("hq01");
-        browser.Post(new Dictionary<string, string> { { "deBEGDT", "2026-11-20" }, { "deENDDT", "2026-11-01" }, { "btnQUERY", "查詢" } });
-
-        StringAssert.Contains("alert('查詢區間 日期迄天 不可小於 日期起天')", browser.Html);
-        Assert.AreEqual("2026-11-20", browser.Value("deENDDT"));
+        foreach (string end in new[] { "2026-11-01", "" })
+        {
+            browser.Post(new Dictionary<string, string> { { "deBEGDT", "2026-11-20" }, { "deENDDT", end }, { "btnQUERY", "查詢" } });
+            StringAssert.Contains("alert('查詢區間 日期迄天 不可小於 日期起天')", browser.Html);
+            Assert.AreEqual("2026-11-20", browser.Value("deENDDT"));
+        }
     }
 
     [Test]

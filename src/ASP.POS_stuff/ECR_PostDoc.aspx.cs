@@ -910,8 +910,8 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
     {
         mainlib.mainfunc mainf = new mainlib.mainfunc();
 
-        DateTime BEGDT = Convert.ToDateTime(deBEGDT.Text);
-        DateTime ENDDT = Convert.ToDateTime(deENDDT.Text);
+        DateTime BEGDT = deBEGDT.Date;
+        DateTime ENDDT = deENDDT.Date;
         TimeSpan ts = new TimeSpan(ENDDT.Ticks - BEGDT.Ticks);
 
         if (ts.Days < 0)
