@@ -5,7 +5,10 @@ set -euo pipefail
 cd "$(dirname "$0")"
 site=$PWD/src/ASP.POS_stuff
 
-pg_ctlcluster $(pg_lsclusters -h | head -1 | cut -d' ' -f1,2) start 2>/dev/null || true
+cluster=$(pg_lsclusters -h | head -1 | cut -d' ' -f1,2)
+# A server stopped hard can leave its socket's lock file behind, naming a process not yet gone: clear it, and retry.
+pg_lsclusters -h | grep ' down ' > /dev/null && rm -f /var/run/postgresql/.s.PGSQL.*.lock
+for i in $(seq 30); do pg_ctlcluster $cluster start 2>/dev/null || true; pg_isready -q && break; sleep 1; done
 su postgres -c "psql -q -v ON_ERROR_STOP=1" <<'SQL'
 drop database if exists pos with (force);
 drop role if exists pos;
