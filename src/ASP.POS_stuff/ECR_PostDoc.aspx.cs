@@ -66,7 +66,7 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
                 }
                 else
                 {
-                    control = (T)FindControl<T>(tempCtrl, id);
+                    control = FindControl<T>(tempCtrl, id);
 
                     if (control != null)
                         break;
@@ -111,7 +111,7 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
                     {
                         JObject items = JObject.Parse(FILES);
 
-                        string[] reqItemNames = items.Properties().Select(item => item.Name.ToString()).ToArray();
+                        string[] reqItemNames = items.Properties().Select(item => item.Name).ToArray();
                         string[] reqItemValues = items.Properties().Select(item => item.Value.ToString()).ToArray();
 
                         for (int n = 0; n < items.Count; n++)
@@ -283,7 +283,7 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
         txt_name2.SelectedIndex = 0;//設定下拉選單的初始值，以免新增時發生系統錯誤
         e.NewValues["MESGLEVEL"] = txt_name2.SelectedItem.Value.ToString();
 
-        ((DevExpress.Web.ASPxGridView.ASPxGridView)sender).DetailRows.CollapseAllRows();
+        grd.DetailRows.CollapseAllRows();
     }
 
     protected void ASPxGridView1_RowInserting(object sender, DevExpress.Web.Data.ASPxDataInsertingEventArgs e)
@@ -329,17 +329,16 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
             int pos = jsonStr.LastIndexOf(",");
             jsonStr = jsonStr.Remove(pos, 1).Insert(pos, "}");
 
-            e.NewValues["FILES"] = jsonStr.ToString();
+            e.NewValues["FILES"] = jsonStr;
         }
 
         //取得保留天數做自動加減
         int INT_MESGTIME = Int32.Parse(e.NewValues["MESGTIME"].ToString());
 
         DateTime CREATE_DT = Convert.ToDateTime(e.NewValues["CREATE_DT"].ToString());
-        DateTime CREATE_DT1 = Convert.ToDateTime(e.NewValues["CREATE_DT"].ToString());
         DateTime END_DATE = CREATE_DT.AddDays(INT_MESGTIME);
 
-        e.NewValues["BEG_DATE"] = CREATE_DT1.ToString("yyyyMMdd");
+        e.NewValues["BEG_DATE"] = CREATE_DT.ToString("yyyyMMdd");
         e.NewValues["END_DATE"] = END_DATE.ToString("yyyyMMdd");
     }
 
@@ -386,16 +385,15 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
             int pos = jsonStr.LastIndexOf(",");
             jsonStr = jsonStr.Remove(pos, 1).Insert(pos, "}");
 
-            e.NewValues["FILES"] = jsonStr.ToString();
+            e.NewValues["FILES"] = jsonStr;
         }
 
         int INT_MESGTIME = Int32.Parse(e.NewValues["MESGTIME"].ToString());
 
         DateTime CREATE_DT = Convert.ToDateTime(e.NewValues["CREATE_DT"].ToString());
-        DateTime CREATE_DT1 = Convert.ToDateTime(e.NewValues["CREATE_DT"].ToString());
         DateTime END_DATE = CREATE_DT.AddDays(INT_MESGTIME);
 
-        e.NewValues["BEG_DATE"] = CREATE_DT1.ToString("yyyyMMdd");
+        e.NewValues["BEG_DATE"] = CREATE_DT.ToString("yyyyMMdd");
         e.NewValues["END_DATE"] = END_DATE.ToString("yyyyMMdd");
     }
 
@@ -416,7 +414,7 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
 
             if (memo1 != null)
             {
-                memo1.Text = DESCRIPTIONHTML.ToString();
+                memo1.Text = DESCRIPTIONHTML;
             }
         
             //附件
@@ -438,7 +436,7 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
                 {
                     JObject items = JObject.Parse(FILES);
 
-                    string[] reqItemNames = items.Properties().Select(item => item.Name.ToString()).ToArray();
+                    string[] reqItemNames = items.Properties().Select(item => item.Name).ToArray();
                     string[] reqItemValues = items.Properties().Select(item => item.Value.ToString()).ToArray();
 
                     for (int n = 0; n < items.Count; n++)
@@ -666,7 +664,7 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
                     {
                         JObject items = JObject.Parse(FILES);
 
-                        string[] reqItemNames = items.Properties().Select(item => item.Name.ToString()).ToArray();
+                        string[] reqItemNames = items.Properties().Select(item => item.Name).ToArray();
                         string[] reqItemValues = items.Properties().Select(item => item.Value.ToString()).ToArray();
 
                         if (items.Count > 0)
@@ -783,7 +781,7 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
         DevExpress.Web.ASPxGridView.ASPxGridView grd = sender as DevExpress.Web.ASPxGridView.ASPxGridView;
         (grd.Columns["DESCRIPTIONHTML"] as DevExpress.Web.ASPxGridView.GridViewDataColumn).EditFormSettings.Visible = DevExpress.Utils.DefaultBoolean.True;
 
-        ((DevExpress.Web.ASPxGridView.ASPxGridView)sender).DetailRows.CollapseAllRows();
+        grd.DetailRows.CollapseAllRows();
 
     }
 
@@ -866,11 +864,10 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
 
         // 瀏覽器支援功能。
         HttpBrowserCapabilities currentLCapabilities = Request.Browser;
-        string TEST = currentLCapabilities.Browser.ToString();
+        string TEST = currentLCapabilities.Browser;
         if (uploadControl.HasFile)
         {
             string FILEPath = System.Web.Configuration.WebConfigurationManager.AppSettings["DOCPath1"];
-            string filePath = FILEPath;
 
             string filename = string.Empty;
 
@@ -883,7 +880,7 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
                 filename = FileUpload1.FileName;
             }
 
-            FileUpload1.SaveAs(filePath + filename);
+            FileUpload1.SaveAs(FILEPath + filename);
 
             DevExpress.Web.ASPxEditors.ASPxTextBox ASPxTextBox1 = FindControl<DevExpress.Web.ASPxEditors.ASPxTextBox>(ASPxPopupControl1, "ASPxTextBox1");
             ASPxTextBox1.Text = filename;
