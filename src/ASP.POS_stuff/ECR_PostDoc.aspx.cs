@@ -15,8 +15,8 @@ using Newtonsoft.Json.Linq;
 
 public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequiresSessionState
 {
-    private int COSNT_SUCCEED;
-    private int COSNT_FAILURE = 1;
+    private int CONST_SUCCEED;
+    private int CONST_FAILURE = 1;
 
     protected DevExpress.Web.ASPxEditors.ASPxComboBox cbSTORE_NO;
     protected DevExpress.Web.ASPxEditors.ASPxDateEdit deBEGDT;
@@ -267,21 +267,21 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
         e.NewValues["CREATE_ID"] = Session["LoginUserName"].ToString();
         e.NewValues["CREATE_DT"] = DateTime.Now;
 
-        DevExpress.Web.ASPxGridView.GridViewDataColumn col_name1 = grd.Columns["NO_STORE"] as DevExpress.Web.ASPxGridView.GridViewDataColumn;
+        DevExpress.Web.ASPxGridView.GridViewDataColumn col_NO_STORE = grd.Columns["NO_STORE"] as DevExpress.Web.ASPxGridView.GridViewDataColumn;
 
-        DevExpress.Web.ASPxEditors.ASPxComboBox txt_name1 = grd.FindEditRowCellTemplateControl(col_name1, "cbNO_STORE") as DevExpress.Web.ASPxEditors.ASPxComboBox;
+        DevExpress.Web.ASPxEditors.ASPxComboBox cbNO_STORE = grd.FindEditRowCellTemplateControl(col_NO_STORE, "cbNO_STORE") as DevExpress.Web.ASPxEditors.ASPxComboBox;
 
-        txt_name1.SelectedIndex = 0;//設定下拉選單的初始值，以免新增時發生系統錯誤
+        cbNO_STORE.SelectedIndex = 0;//設定下拉選單的初始值，以免新增時發生系統錯誤
 
-        e.NewValues["NO_STORE"] = txt_name1.SelectedItem.Value.ToString();
+        e.NewValues["NO_STORE"] = cbNO_STORE.SelectedItem.Value.ToString();
 
 
-        DevExpress.Web.ASPxGridView.GridViewDataColumn col_name2 = grd.Columns["MESGLEVEL"] as DevExpress.Web.ASPxGridView.GridViewDataColumn;
+        DevExpress.Web.ASPxGridView.GridViewDataColumn col_MESGLEVEL = grd.Columns["MESGLEVEL"] as DevExpress.Web.ASPxGridView.GridViewDataColumn;
 
-        DevExpress.Web.ASPxEditors.ASPxComboBox txt_name2 = grd.FindEditRowCellTemplateControl(col_name2, "cbMESGLEVEL") as DevExpress.Web.ASPxEditors.ASPxComboBox;
+        DevExpress.Web.ASPxEditors.ASPxComboBox cbMESGLEVEL = grd.FindEditRowCellTemplateControl(col_MESGLEVEL, "cbMESGLEVEL") as DevExpress.Web.ASPxEditors.ASPxComboBox;
 
-        txt_name2.SelectedIndex = 0;//設定下拉選單的初始值，以免新增時發生系統錯誤
-        e.NewValues["MESGLEVEL"] = txt_name2.SelectedItem.Value.ToString();
+        cbMESGLEVEL.SelectedIndex = 0;//設定下拉選單的初始值，以免新增時發生系統錯誤
+        e.NewValues["MESGLEVEL"] = cbMESGLEVEL.SelectedItem.Value.ToString();
 
         grd.DetailRows.CollapseAllRows();
     }
@@ -312,17 +312,17 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
             //附件
             string jsonStr = string.Empty;
 
-            DevExpress.Web.ASPxGridView.GridViewDataColumn col_name = grd.Columns["FILES"] as DevExpress.Web.ASPxGridView.GridViewDataColumn;
-            Panel txt_name = grd.FindEditRowCellTemplateControl(col_name, "pnlFILES") as Panel;
+            DevExpress.Web.ASPxGridView.GridViewDataColumn col_FILES = grd.Columns["FILES"] as DevExpress.Web.ASPxGridView.GridViewDataColumn;
+            Panel pnlFILES = grd.FindEditRowCellTemplateControl(col_FILES, "pnlFILES") as Panel;
 
             jsonStr = "{";
-            for (int n = 0; n < txt_name.Controls.Count; n++)
+            for (int n = 0; n < pnlFILES.Controls.Count; n++)
             {
-                Control Control3 = txt_name.Controls[n];
-                if (Control3 is DevExpress.Web.ASPxEditors.ASPxTextBox)
+                Control control = pnlFILES.Controls[n];
+                if (control is DevExpress.Web.ASPxEditors.ASPxTextBox)
                 {
-                    DevExpress.Web.ASPxEditors.ASPxTextBox txt3 = Control3 as DevExpress.Web.ASPxEditors.ASPxTextBox;
-                    jsonStr = jsonStr + "\"" + txt3.ID + "\":\"" + txt3.Text + "\",";
+                    DevExpress.Web.ASPxEditors.ASPxTextBox tbFILES = control as DevExpress.Web.ASPxEditors.ASPxTextBox;
+                    jsonStr = jsonStr + "\"" + tbFILES.ID + "\":\"" + tbFILES.Text + "\",";
                 }
             }
             //將JSON結尾的"," 抽掉改成"}"
@@ -353,10 +353,10 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
         if (grd != null)
         {
             //單頭
-            DevExpress.Web.ASPxGridView.GridViewDataColumn col_name = grd.Columns["NO_STORE"] as DevExpress.Web.ASPxGridView.GridViewDataColumn;
-            DevExpress.Web.ASPxEditors.ASPxComboBox txt_name = grd.FindEditRowCellTemplateControl(col_name, "cbNO_STORE") as DevExpress.Web.ASPxEditors.ASPxComboBox;
+            DevExpress.Web.ASPxGridView.GridViewDataColumn col_NO_STORE = grd.Columns["NO_STORE"] as DevExpress.Web.ASPxGridView.GridViewDataColumn;
+            DevExpress.Web.ASPxEditors.ASPxComboBox cbNO_STORE = grd.FindEditRowCellTemplateControl(col_NO_STORE, "cbNO_STORE") as DevExpress.Web.ASPxEditors.ASPxComboBox;
 
-            e.NewValues["NO_STORE"] = txt_name.SelectedItem.Value.ToString();
+            e.NewValues["NO_STORE"] = cbNO_STORE.SelectedItem.Value.ToString();
 
             DevExpress.Web.ASPxGridView.GridViewDataColumn col_DESCRIPTIONHTML = grd.Columns["DESCRIPTIONHTML"] as DevExpress.Web.ASPxGridView.GridViewDataColumn;
             col_DESCRIPTIONHTML.EditFormSettings.Visible = DevExpress.Utils.DefaultBoolean.True;
@@ -368,17 +368,17 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
             //附件
             string jsonStr = string.Empty;
 
-            DevExpress.Web.ASPxGridView.GridViewDataColumn col_name1 = grd.Columns["FILES"] as DevExpress.Web.ASPxGridView.GridViewDataColumn;
-            Panel txt_name1 = grd.FindEditRowCellTemplateControl(col_name1, "pnlFILES") as Panel;
+            DevExpress.Web.ASPxGridView.GridViewDataColumn col_FILES = grd.Columns["FILES"] as DevExpress.Web.ASPxGridView.GridViewDataColumn;
+            Panel pnlFILES = grd.FindEditRowCellTemplateControl(col_FILES, "pnlFILES") as Panel;
 
             jsonStr = "{";
-            for (int n = 0; n < txt_name1.Controls.Count; n++)
+            for (int n = 0; n < pnlFILES.Controls.Count; n++)
             {
-                Control Control3 = txt_name1.Controls[n];
-                if (Control3 is DevExpress.Web.ASPxEditors.ASPxTextBox)
+                Control control = pnlFILES.Controls[n];
+                if (control is DevExpress.Web.ASPxEditors.ASPxTextBox)
                 {
-                    DevExpress.Web.ASPxEditors.ASPxTextBox txt3 = Control3 as DevExpress.Web.ASPxEditors.ASPxTextBox;
-                    jsonStr = jsonStr + "\"" + txt3.ID + "\":\"" + txt3.Text + "\",";
+                    DevExpress.Web.ASPxEditors.ASPxTextBox tbFILES = control as DevExpress.Web.ASPxEditors.ASPxTextBox;
+                    jsonStr = jsonStr + "\"" + tbFILES.ID + "\":\"" + tbFILES.Text + "\",";
                 }
             }
             //將JSON結尾的"," 抽掉改成"}"
@@ -410,11 +410,11 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
             //單身
             string DESCRIPTIONHTML = grd.GetRowValues(grd.FocusedRowIndex, new string[] { "DESCRIPTIONHTML" }).ToString();
 
-            DevExpress.Web.ASPxEditors.ASPxMemo memo1 = FindControl<DevExpress.Web.ASPxEditors.ASPxMemo>(grd, "ASPxMemo2");
+            DevExpress.Web.ASPxEditors.ASPxMemo ASPxMemo2 = FindControl<DevExpress.Web.ASPxEditors.ASPxMemo>(grd, "ASPxMemo2");
 
-            if (memo1 != null)
+            if (ASPxMemo2 != null)
             {
-                memo1.Text = DESCRIPTIONHTML;
+                ASPxMemo2.Text = DESCRIPTIONHTML;
             }
         
             //附件
@@ -557,15 +557,15 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
                     }
                 }
 
-                DevExpress.Web.ASPxEditors.ASPxLabel MyLabel1 = FindControl<DevExpress.Web.ASPxEditors.ASPxLabel>(grd, "expandMesg");
+                DevExpress.Web.ASPxEditors.ASPxLabel expandMesg = FindControl<DevExpress.Web.ASPxEditors.ASPxLabel>(grd, "expandMesg");
 
                 if (countFILES == 0)
                 {
-                    MyLabel1.Visible = true;
+                    expandMesg.Visible = true;
                 }
                 else
                 {
-                    MyLabel1.Visible = false;
+                    expandMesg.Visible = false;
                 }
             }
 
@@ -583,7 +583,7 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
         {
             if (e.DataColumn.FieldName == "NO_STORE")
             {
-                DevExpress.Web.ASPxEditors.ASPxLabel Label13 = gvDocument.FindRowCellTemplateControl(e.VisibleIndex, e.DataColumn, "labNO_STORE") as DevExpress.Web.ASPxEditors.ASPxLabel;
+                DevExpress.Web.ASPxEditors.ASPxLabel labNO_STORE = gvDocument.FindRowCellTemplateControl(e.VisibleIndex, e.DataColumn, "labNO_STORE") as DevExpress.Web.ASPxEditors.ASPxLabel;
 
                 dblib.cPOS_NM_STORE NM_STORE = new dblib.cPOS_NM_STORE();
 
@@ -594,7 +594,7 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
 
                 NM_STORE = mainf.GetPOS_NM_STORE(NM_STORE);
 
-                Label13.Text = NM_STORE.NM_STORE;
+                labNO_STORE.Text = NM_STORE.NM_STORE;
 
                 DevExpress.Web.ASPxEditors.ASPxComboBox cbNO_STORE = FindControl<DevExpress.Web.ASPxEditors.ASPxComboBox>(gvDocument, "cbNO_STORE");
 
@@ -631,22 +631,22 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
 
             if (e.DataColumn.FieldName == "DESCRIPTIONHTML")
             {
-                DevExpress.Web.ASPxEditors.ASPxLabel Label13 = gvDocument.FindRowCellTemplateControl(e.VisibleIndex, e.DataColumn, "labDESCRIPTIONHTML") as DevExpress.Web.ASPxEditors.ASPxLabel;
+                DevExpress.Web.ASPxEditors.ASPxLabel labDESCRIPTIONHTML = gvDocument.FindRowCellTemplateControl(e.VisibleIndex, e.DataColumn, "labDESCRIPTIONHTML") as DevExpress.Web.ASPxEditors.ASPxLabel;
 
-                Label13.Text = "展開可查看內容...";
+                labDESCRIPTIONHTML.Text = "展開可查看內容...";
             }
 
             if (e.DataColumn.FieldName == "MESGLEVEL")
             {
-                DevExpress.Web.ASPxEditors.ASPxLabel Label13 = gvDocument.FindRowCellTemplateControl(e.VisibleIndex, e.DataColumn, "labMESGLEVEL") as DevExpress.Web.ASPxEditors.ASPxLabel;
+                DevExpress.Web.ASPxEditors.ASPxLabel labMESGLEVEL = gvDocument.FindRowCellTemplateControl(e.VisibleIndex, e.DataColumn, "labMESGLEVEL") as DevExpress.Web.ASPxEditors.ASPxLabel;
 
                 if (e.CellValue.ToString() == "H")
                 {
-                    Label13.Text = "重要";
+                    labMESGLEVEL.Text = "重要";
                 }
                 else
                 {
-                    Label13.Text = "一般";
+                    labMESGLEVEL.Text = "一般";
                 }
             }
 
@@ -654,7 +654,7 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
             {
                 string tmpS = string.Empty;
                 int countFILES = 0;
-                DevExpress.Web.ASPxEditors.ASPxLabel Label13 = gvDocument.FindRowCellTemplateControl(e.VisibleIndex, e.DataColumn, "labFILES") as DevExpress.Web.ASPxEditors.ASPxLabel;
+                DevExpress.Web.ASPxEditors.ASPxLabel labFILES = gvDocument.FindRowCellTemplateControl(e.VisibleIndex, e.DataColumn, "labFILES") as DevExpress.Web.ASPxEditors.ASPxLabel;
 
                 string FILES = mainf.ISDBNULLT(e.CellValue);
 
@@ -689,11 +689,11 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
 
                 if (tmpS.Length == 0)
                 {
-                    Label13.Text = "";
+                    labFILES.Text = "";
                     return;
                 }
 
-                Label13.Text = string.Format("有 {0} 個附件", countFILES);
+                labFILES.Text = string.Format("有 {0} 個附件", countFILES);
             }
 
         }
@@ -863,15 +863,15 @@ public class ECR_PostDoc : System.Web.UI.Page, System.Web.SessionState.IRequires
         FileUpload uploadControl = FindControl<FileUpload>(ASPxPopupControl1, "FileUpload1");
 
         // 瀏覽器支援功能。
-        HttpBrowserCapabilities currentLCapabilities = Request.Browser;
-        string TEST = currentLCapabilities.Browser;
+        HttpBrowserCapabilities currentCapabilities = Request.Browser;
+        string browserName = currentCapabilities.Browser;
         if (uploadControl.HasFile)
         {
             string FILEPath = System.Web.Configuration.WebConfigurationManager.AppSettings["DOCPath1"];
 
             string filename = string.Empty;
 
-            if (TEST.Equals("Firefox") || TEST.Equals("Chrome"))
+            if (browserName.Equals("Firefox") || browserName.Equals("Chrome"))
             {
                 filename = System.IO.Path.GetFileName(FileUpload1.PostedFile.FileName);
             }
